@@ -1,6 +1,7 @@
 using Pelvatra.Properties;
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace GarlaRia
@@ -16,7 +17,15 @@ namespace GarlaRia
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new Form1());
+            Application.Run(CreateForm());
+        }
+
+        // Mono loads the types that a method uses when it compiles it, so Form1 and its DiscordRPC
+        // fields stay out of Main, which runs before the hook above is in place.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Form CreateForm()
+        {
+            return new Form1();
         }
 
         private static Assembly ResolveEmbeddedDll(object sender, ResolveEventArgs args)
