@@ -63,8 +63,8 @@ namespace GarlaRia
 		private long MinSizeAlreadyDownloaded = 0;
 
 		private string WebLink = "https://www.launcher-site.example/";
-		private string LinkHost = "https://files.launcher-host.example/";
-		private string LinkHostPicture = "https://files.launcher-host.example/images";
+		private string LinkHost = Settings.Default.LinkHost;
+		private string LinkHostPicture = Settings.Default.LinkHostPicture;
 		private string DiscordLink = "https://discord.gg/INVITE_CODE";
 		private string Lang = "FR";
 

@@ -12,5 +12,23 @@ namespace Pelvatra.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://files.launcher-host.example/")]
+        public string LinkHost {
+            get {
+                return ((string)(this["LinkHost"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://files.launcher-host.example/images")]
+        public string LinkHostPicture {
+            get {
+                return ((string)(this["LinkHostPicture"]));
+            }
+        }
     }
 }

@@ -1,0 +1,17 @@
+// Game-client stand-in, served as app\Dofus.exe: it records each start (process id, arguments,
+// folder) in started.log beside itself, then keeps running like a game until it is ended.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+static class Program
+{
+    static void Main(string[] args)
+    {
+        string folder = AppDomain.CurrentDomain.BaseDirectory;
+        File.AppendAllText(Path.Combine(folder, "started.log"),
+            Process.GetCurrentProcess().Id + "|" + string.Join(" ", args) + "|" + folder + Environment.NewLine);
+        Thread.Sleep(Timeout.Infinite);
+    }
+}
