@@ -202,17 +202,27 @@ public sealed class Launcher : IDisposable
             try { Process.GetProcessById(int.Parse(line.Split('|')[0])).Kill(); } catch { }
     }
 
-    public void Dispose()
+    /// <summary>
+    /// Readies the window's threads for its closing, which ends the whole process in the program.
+    /// The worker loop only sleeps once the window is gone (aborting it would run its catch, which
+    /// opens a dialog); the news rotation would call into the closed window.
+    /// </summary>
+    public void BeforeClosing()
     {
-        WaitFor(() => Form.IsDisposed || Form.Task_State != Pelvatra.State.Started, 30, "version check");
-        // The worker loop only sleeps once the window is gone (aborting it would run its catch,
-        // which opens a dialog); the news rotation would call into the closed window.
+        WaitFor(() => Form.Task_State != Pelvatra.State.Started, 30, "version check");
         if (Get<Thread>("Thread_Task") != null)
             Get<Thread>("Thread_Task").IsBackground = true;
         if (Get<Thread>("Thread_News") != null)
             Get<Thread>("Thread_News").Abort();
-        if (!Form.IsDisposed)
-            try { Form.Invoke((Action)Form.Close); } catch (ObjectDisposedException) { }
+    }
+
+    public void Dispose()
+    {
+        if (ui.IsAlive)
+        {
+            BeforeClosing();
+            Form.Invoke((Action)Form.Close);
+        }
         ui.Join(10000);
         KillGames();
     }

@@ -4,10 +4,12 @@
 usage: discord-ipc.py LOG_FILE
 
 Frames are a little-endian opcode and length, then JSON. It answers the handshake with a READY
-dispatch, each command frame with its reply (same cmd and nonce), and PING with PONG. Each
-connection and each activity it receives are written to LOG_FILE, one JSON line each:
+dispatch, each command frame with its reply (same cmd and nonce), and PING with PONG. Like
+Discord, it drops a client's presence when its connection closes. Each connection and each
+activity are written to LOG_FILE, one JSON line each:
   {"conn": 1, "handshake": "<client id>"}
-  {"conn": 1, "activity": {...}}   (null when the presence is cleared)
+  {"conn": 1, "activity": {...}}                    (null when the client clears its presence)
+  {"conn": 1, "activity": null, "closed": true}     (the connection closed)
 """
 import json
 import os
@@ -44,11 +46,10 @@ def serve(conn, number, log_path):
     with conn:
         while True:
             header = recv_exact(conn, 8)
-            if header is None:
-                return
-            op, length = struct.unpack("<ii", header)
+            op, length = struct.unpack("<ii", header) if header else (CLOSE, 0)
             body = recv_exact(conn, length) if length else b""
-            if body is None:
+            if op == CLOSE or body is None:
+                log(log_path, {"conn": number, "activity": None, "closed": True})
                 return
             message = json.loads(body) if body else {}
             if op == HANDSHAKE:
@@ -65,8 +66,6 @@ def serve(conn, number, log_path):
                                    "data": args.get("activity")})
             elif op == PING:
                 send(conn, PONG, message)
-            elif op == CLOSE:
-                return
 
 
 def main(log_path):

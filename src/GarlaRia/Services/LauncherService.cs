@@ -7,7 +7,7 @@ using GarlaRia.Models;
 using System.IO.Compression;
 namespace GarlaRia.Services
 {
-    public class LauncherService : Form1
+    public class LauncherService
     {
         public int versionRemote { get; set; }
         public string PathLauncher { set; get; }
