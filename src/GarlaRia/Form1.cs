@@ -33,6 +33,7 @@ namespace GarlaRia
 		private Point point;
 		private LauncherService LauncherService;
 		private Thread Thread_Task;
+		private Thread Thread_News;
 		public State Task_State;
 
 		private RoundedDownloadProgressBar downloadProgressBar;
@@ -1036,6 +1037,15 @@ namespace GarlaRia
 					EnableNews(this.pictureBoxNews1, this.pictureBoxNewsSelected1, remoteInfo[3], remoteInfo[4], remoteInfo[5], remoteInfo[6], remoteInfo[7], true);
 					EnableNews(this.pictureBoxNews2, this.pictureBoxNewsSelected2, remoteInfo[8], remoteInfo[9], remoteInfo[10], remoteInfo[11], remoteInfo[12]);
 					EnableNews(this.pictureBoxNews3, this.pictureBoxNewsSelected3, remoteInfo[13], remoteInfo[14], remoteInfo[15], remoteInfo[16], remoteInfo[17]);
+				}
+
+				// The news rotation starts once, after m_News is filled, on a background thread so
+				// that it does not keep the process alive once the window is closed.
+				if (this.Thread_News == null)
+				{
+					this.Thread_News = new Thread(new ThreadStart(this.ChangePicture));
+					this.Thread_News.IsBackground = true;
+					this.Thread_News.Start();
 				}
 
 				// Done stops the Task loop from calling Run again, and it is the state the
