@@ -3,13 +3,16 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 
 static class Program
 {
     static void Main(string[] args)
     {
-        string folder = AppDomain.CurrentDomain.BaseDirectory;
+        // Mono takes the base directory up to the last '/', so a path with backslashes (as the
+        // launcher gives it) is read through Path, which knows both separators.
+        string folder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
         File.AppendAllText(Path.Combine(folder, "started.log"),
             Process.GetCurrentProcess().Id + "|" + string.Join(" ", args) + "|" + folder + Environment.NewLine);
         Thread.Sleep(Timeout.Infinite);
