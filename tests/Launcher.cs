@@ -148,7 +148,7 @@ public sealed class Launcher : IDisposable
     public Launcher Checked()
     {
         WaitFor(() => Form.Task_State == Pelvatra.State.Done, 30, "version check");
-        Thread.Sleep(300);
+        Thread.Sleep(500);
         return this;
     }
 
@@ -209,7 +209,17 @@ public sealed class Launcher : IDisposable
     /// </summary>
     public void BeforeClosing()
     {
-        WaitFor(() => Form.Task_State != Pelvatra.State.Started, 30, "version check");
+        // The worker sets Done before its last calls into the window: wait until it has been
+        // asleep in its 2 s poll for a while.
+        WaitFor(() => Form.Task_State == Pelvatra.State.Done, 60, "end of the worker's job");
+        var asleep = Stopwatch.StartNew();
+        WaitFor(() =>
+        {
+            var worker = Get<Thread>("Thread_Task");
+            if (worker.IsAlive && (worker.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0)
+                asleep.Restart();
+            return asleep.ElapsedMilliseconds > 400;
+        }, 30, "idle worker");
         if (Get<Thread>("Thread_Task") != null)
             Get<Thread>("Thread_Task").IsBackground = true;
         if (Get<Thread>("Thread_News") != null)

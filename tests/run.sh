@@ -26,13 +26,21 @@ bin=$root/tests/bin/Release/net48
 runner=$(ls -d "$HOME"/.nuget/packages/xunit.runner.console/*/tools/net472 | tail -1)
 cp "$runner"/xunit.console.exe "$runner"/xunit.runner.*.dll "$bin/"
 cp "$bin/PelvatraRetro.Tests.dll.config" "$bin/xunit.console.exe.config"
-timeout ${TEST_TIMEOUT:-1500} mono "$bin/xunit.console.exe" "$bin/PelvatraRetro.Tests.dll" -noappdomain -parallel none -xml "$out/results.xml" "$@" 2>&1 \
-    | grep -v -e "discord-ipc" -e "closed pipe" -e "X locale"
-rc=${PIPESTATUS[0]}
+# At exit Mono aborts the launchers' worker loops, whose catch blocks then wait on the network for
+# good: once the results are written, the runner is ended.
+timeout ${TEST_TIMEOUT:-600} mono "$bin/xunit.console.exe" "$bin/PelvatraRetro.Tests.dll" -noappdomain -parallel none -xml "$out/results.xml" "$@" \
+    > >(grep -v -e "discord-ipc" -e "closed pipe" -e "X locale") 2>&1 &
+runner=$!
+while kill -0 $runner 2>/dev/null; do
+    if grep -qs "</assemblies>" "$out/results.xml"; then sleep 3; kill $runner 2>/dev/null; break; fi
+    sleep 1
+done
+wait $runner 2>/dev/null
 
 kill $discord ${xvfb:-} 2>/dev/null
 "$root/stubs/file-host/host.sh" stop
 passed=$(grep -o 'passed="[0-9]*"' "$out/results.xml" 2>/dev/null | head -1 | tr -dc 0-9)
 failed=$(grep -o 'failed="[0-9]*"' "$out/results.xml" 2>/dev/null | head -1 | tr -dc 0-9)
-echo "${passed:-0} passed, ${failed:-1} failed"
-[ "$rc" -eq 0 ] && [ "${failed:-1}" -eq 0 ]
+errors=$(grep -o 'errors="[0-9]*"' "$out/results.xml" 2>/dev/null | head -1 | tr -dc 0-9)
+echo "${passed:-0} passed, $(( ${failed:-1} + ${errors:-0} )) failed"
+[ "${passed:-0}" -gt 0 ] && [ "${failed:-1}" -eq 0 ] && [ "${errors:-1}" -eq 0 ]
