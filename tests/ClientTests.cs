@@ -101,6 +101,7 @@ public class ClientTests
             Launcher.ClickDialog(Launcher.Dialog(), "LabelClose");
             Launcher.WaitFor(() => File.Exists(Path.Combine(Launcher.App, "Dofus.exe")), 60, "repaired client");
             Launcher.WaitFor(() => launcher.Form.Task_State == Pelvatra.State.Done, 60, "end of the repair");
+            SettingsTests.AssertMainView(launcher);
         }
         Launcher.AssertInstalled("release1");
     }

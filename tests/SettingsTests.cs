@@ -24,6 +24,14 @@ public class SettingsTests
         return appData;
     }
 
+    /// <summary>The main view: background and news shown, the settings controls hidden.</summary>
+    public static void AssertMainView(Launcher launcher)
+    {
+        Assert.True(launcher.Visible("pictureBoxFond"));
+        Assert.True(launcher.Visible("pictureBoxNews1"));
+        Assert.All(SettingsControls, c => Assert.False(launcher.Visible(c), c));
+    }
+
     static void AssertOnlyDofusEntriesGone(string appData)
     {
         Assert.False(Directory.Exists(Path.Combine(appData, "DofusCache")));
@@ -45,9 +53,7 @@ public class SettingsTests
             Assert.Equal(Launcher.Resource("settings___fr"), Launcher.Pixel(launcher.Ui(() => launcher.Form.BackgroundImage)));
 
             launcher.Click("pictureBoxSetting");
-            Assert.True(launcher.Visible("pictureBoxFond"));
-            Assert.True(launcher.Visible("pictureBoxNews1"));
-            Assert.All(SettingsControls, c => Assert.False(launcher.Visible(c), c));
+            AssertMainView(launcher);
             Assert.Equal(Launcher.Resource("framing"), Launcher.Pixel(launcher.Ui(() => launcher.Form.BackgroundImage)));
         }
     }
@@ -97,7 +103,7 @@ public class SettingsTests
             launcher.Click("pictureBoxSetting");
             launcher.Click("pictureBxClearCache");
             AssertOnlyDofusEntriesGone(appData);
-            Assert.True(launcher.Visible("pictureBoxFond"));
+            AssertMainView(launcher);
         }
     }
 
@@ -115,10 +121,12 @@ public class SettingsTests
 
             launcher.Ui(() => Launcher.Raise(control("pictureBoxViderCache"), "OnClick"));
             AssertOnlyDofusEntriesGone(appData);
+            AssertMainView(launcher);
 
             launcher.Ui(() => Launcher.Raise(control("pictureBoxReparer"), "OnClick"));
             Assert.Equal(State.Reparation, launcher.Form.Task_State);
             Launcher.WaitFor(() => launcher.Form.Task_State == State.Done, 60, "end of the repair");
+            AssertMainView(launcher);
 
             launcher.Ui(() => Launcher.Raise(control("pictureBoxExit"), "OnClick"));
             Assert.True(launcher.Ui(() => settings.IsDisposed));

@@ -1319,7 +1319,8 @@ namespace GarlaRia
 			this.SetStateTask(State.Reparation);
 
 			// Close Parameters view
-			this.pictureBoxSetting_Click(null, null);
+			if (!this.pictureBoxFond.Visible)
+				this.pictureBoxSetting_Click(null, null);
 
 			// Kill dofus process
 			KillProcessByName("Dofus", false);
@@ -1331,7 +1332,8 @@ namespace GarlaRia
 		public void ViderCache(Form form)
 		{
 			// Close Parameters view
-			pictureBoxSetting_Click(null, null);
+			if (!pictureBoxFond.Visible)
+				pictureBoxSetting_Click(null, null);
 
 			// Kill dofus process
 			KillProcessByName("Dofus", false);
@@ -1365,8 +1367,8 @@ namespace GarlaRia
 				// une réparation au lieu de lancer un client invalide.
 				DisplayNotification("Information", "Le client est incomplet. Réparation automatique en cours...", false);
 
-				// A repair only starts when nothing else runs. Reparer closes settings through
-				// pictureBoxSetting_Click, which toggles the view.
+				// A repair only starts when nothing else runs. Reparer leaves the window on its
+				// main view.
 				if (this.Task_State == State.Done)
 					this.Reparer(this);
 
@@ -2329,7 +2331,7 @@ namespace GarlaRia
 		#region Setting
 		/// <summary>
 		/// Toggles on pictureBoxFond.Visible, switching between the main view and the settings
-		/// screen; callers rely on that toggle.
+		/// screen.
 		/// </summary>
 		private void pictureBoxSetting_Click(object sender, EventArgs e)
 		{
