@@ -14,8 +14,11 @@ sed -i -e "s|https://files.launcher-host.example/images|http://127.0.0.1:$port/s
 
 curl -s -o /dev/null "http://127.0.0.1:$port/" || "$root/stubs/file-host/host.sh" start
 export XDG_RUNTIME_DIR=$run/xdg
-pkill -f "stubs/discord/discord-ipc.py" || true
+# Only the Discord stand-in that the last start left is ended (its id is in run/discord.pid).
+pid=$(cat "$run/discord.pid" 2>/dev/null || true)
+if [ -n "$pid" ] && grep -qs "discord-ipc.py" "/proc/$pid/cmdline"; then kill "$pid"; fi
 python3 "$root/stubs/discord/discord-ipc.py" "$run/discord.log" &
+echo $! > "$run/discord.pid"
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
     pgrep -f "Xvfb :99" >/dev/null || { Xvfb :99 -screen 0 1280x800x24 >/dev/null 2>&1 & sleep 1; }
