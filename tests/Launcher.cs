@@ -57,6 +57,8 @@ public sealed class Launcher : IDisposable
 
     public Launcher(string site = "release1")
     {
+        // A control touched from another thread than its own throws, as under a debugger on Windows.
+        System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
         var settings = (SettingsBase)typeof(Form1).Assembly.GetType("Pelvatra.Properties.Settings").GetProperty("Default").GetValue(null);
         settings["LinkHost"] = Url(site);
         settings["LinkHostPicture"] = Url(site) + "images";

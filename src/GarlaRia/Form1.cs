@@ -680,7 +680,7 @@ namespace GarlaRia
 							this.SetStateTask(State.Done);
 
 							// Refresh lang
-							this.SetLang(Lang);
+							this.Invoke(new MethodInvoker(delegate () { this.SetLang(Lang); }));
 
 							// Done
 							this.LauncherService.Downloader.RaiseEventCompleted();
@@ -1013,7 +1013,7 @@ namespace GarlaRia
 				// the install or update button.
 				if (this.IsLauncherInMaintenance())
 				{
-					this.ShowMaintenanceState();
+					this.Invoke(new MethodInvoker(this.ShowMaintenanceState));
 					return;
 				}
 
@@ -1087,11 +1087,11 @@ namespace GarlaRia
 				// blocking screens.
 				if (this.IsLauncherInMaintenance())
 				{
-					this.ShowMaintenanceState();
+					this.Invoke(new MethodInvoker(this.ShowMaintenanceState));
 				}
 				else
 				{
-					this.ShowLauncherUnavailableState();
+					this.Invoke(new MethodInvoker(this.ShowLauncherUnavailableState));
 				}
 			}
 		}
