@@ -91,6 +91,32 @@ public class ClientTests
     }
 
     [Fact]
+    public void RepairThatFailedCanBeRunAgain()
+    {
+        Launcher.Prepare("release1", "1");
+        File.Delete(Path.Combine(Launcher.App, "data", "items.d2o"));
+        using (var launcher = new Launcher("release1").Checked())
+        {
+            var configuration = launcher.Get<GarlaRia.Services.LauncherService>("LauncherService").Downloader.Configuration;
+            var checksums = configuration.ChecksumHostName;
+            Action repair = () =>
+            {
+                launcher.Click("pictureBoxSetting");
+                launcher.Click("pictureBoxReparer");
+                Launcher.WaitFor(() => launcher.Form.Task_State == Pelvatra.State.Done, 30, "end of the repair");
+            };
+            configuration.ChecksumHostName = "http://127.0.0.1:9/checksumMd5.ch";
+            repair();
+            Assert.False(File.Exists(Path.Combine(Launcher.App, "data", "items.d2o")));
+
+            configuration.ChecksumHostName = checksums;
+            repair();
+            WaitForPlay(launcher);
+        }
+        Launcher.AssertInstalled("release1");
+    }
+
+    [Fact]
     public void PlayWithTheClientMissingRepairsIt()
     {
         Launcher.Prepare("release1", "1");

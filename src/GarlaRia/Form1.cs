@@ -640,8 +640,8 @@ namespace GarlaRia
 		/// <summary>
 		/// Worker loop started by Form1_Load on its own thread and polled every 2 s. Started runs
 		/// the version check. DownLoad and Reparation run the service synchronously on this thread
-		/// and then return to Done. Any exception ends the loop for good after maintenance or the
-		/// unavailable state is shown, so later state changes are no longer acted on.
+		/// and then return to Done. After an exception, maintenance or the unavailable state is
+		/// shown and the loop goes on; it ends only when that screen cannot be shown.
 		/// </summary>
 		public void Task()
 		{
@@ -706,7 +706,7 @@ namespace GarlaRia
 						else
 							this.ShowMaintenanceState();
 
-						break;
+						continue;
 					}
 
 					if (this.InvokeRequired)
@@ -716,6 +716,8 @@ namespace GarlaRia
 						}));
 					else
 						this.ShowLauncherUnavailableState();
+
+					continue;
 						}
 					catch
 					{
