@@ -55,4 +55,26 @@ public class NewsTests
             Assert.Equal("Tournoi ce week-end", Text(launcher));
         }
     }
+
+    [Fact]
+    public void ThumbnailsKeepTheirOwnNewsWhenAnImageIsMissing()
+    {
+        // Release 1's news, with the first image not served.
+        var site = Path.Combine(Launcher.Www, "news-gap");
+        Directory.CreateDirectory(Path.Combine(site, "PelvatraRetroClient"));
+        Directory.CreateDirectory(Path.Combine(site, "images"));
+        File.WriteAllText(Path.Combine(site, "PelvatraRetroClient", "data.info"), File.ReadAllText(
+            Path.Combine(Launcher.Www, "release1", "PelvatraRetroClient", "data.info")).Replace("news1.png", "missing.png"));
+        foreach (var image in new[] { "news2.png", "news3.png" })
+            File.Copy(Path.Combine(Launcher.Www, "release1", "images", image), Path.Combine(site, "images", image), true);
+
+        Launcher.Prepare();
+        using (var launcher = new Launcher("news-gap").Checked())
+        {
+            Assert.False(launcher.Visible("pictureBoxNews1"));
+            launcher.Hover("pictureBoxNews3", true);
+            Assert.Equal(Served(3), Background(launcher));
+            Assert.Equal("Maintenance terminée", Text(launcher));
+        }
+    }
 }

@@ -225,10 +225,7 @@ namespace GarlaRia
 		// News
 		private void PictureBoxNews3_MouseLeave(object sender, EventArgs e)
 		{
-			if (m_News.Count < 3)
-				return;
-
-			var box = m_News[2];
+			var box = m_News.Find(news => news.Item1 == this.pictureBoxNews3);
 
 			if (box == null)
 				return;
@@ -245,10 +242,7 @@ namespace GarlaRia
 
 		private void PictureBoxNews3_MouseEnter(object sender, EventArgs e)
 		{
-			if (m_News.Count < 3)
-				return;
-
-			var box = m_News[2];
+			var box = m_News.Find(news => news.Item1 == this.pictureBoxNews3);
 
 			if (box == null)
 				return;
@@ -262,10 +256,7 @@ namespace GarlaRia
 
 		private void PictureBoxNews2_MouseLeave(object sender, EventArgs e)
 		{
-			if (m_News.Count < 2)
-				return;
-
-			var box = m_News[1];
+			var box = m_News.Find(news => news.Item1 == this.pictureBoxNews2);
 
 			if (box == null)
 				return;
@@ -281,10 +272,7 @@ namespace GarlaRia
 
 		private void PictureBoxNews2_MouseEnter(object sender, EventArgs e)
 		{
-			if (m_News.Count < 2)
-				return;
-
-			var box = m_News[1];
+			var box = m_News.Find(news => news.Item1 == this.pictureBoxNews2);
 
 			if (box == null)
 				return;
@@ -298,10 +286,7 @@ namespace GarlaRia
 
 		private void PictureBoxNews1_MouseLeave(object sender, EventArgs e)
 		{
-			if (m_News.Count < 1)
-				return;
-
-			var box = m_News[0];
+			var box = m_News.Find(news => news.Item1 == this.pictureBoxNews1);
 
 			if (box == null)
 				return;
@@ -317,10 +302,7 @@ namespace GarlaRia
 
 		private void PictureBoxNews1_MouseEnter(object sender, EventArgs e)
 		{
-			if (m_News.Count < 1)
-				return;
-
-			var box = m_News[0];
+			var box = m_News.Find(news => news.Item1 == this.pictureBoxNews1);
 
 			if (box == null)
 				return;
@@ -1886,10 +1868,10 @@ namespace GarlaRia
 					var newsItem = new Tuple<PictureBox, PictureBox, string, string, string>(box, boxSelected, textFR, textEN, textES);
 					m_News.Add(newsItem);
 
-					if (applyImage)
+					if (applyImage || this.SelectedBox == null)
 					{
-						// Only the item flagged applyImage becomes the selected news and sets the
-						// background.
+						// The item flagged applyImage becomes the selected news and sets the
+						// background, and so does the first one that loads when that one fails.
 						this.SelectedBox = newsItem;
 
 						this.SetMainNewsImage(box.Image);
