@@ -52,6 +52,34 @@ public class ClientTests
         }
     }
 
+    [Fact]
+    public void CtrlNumPadStartsThatManyClientsAndNoneWithoutTheClient()
+    {
+        Launcher.Prepare("release1", "1");
+        var client = Path.Combine(Launcher.App, "Dofus.exe");
+        var log = Path.Combine(Launcher.App, "started.log");
+        using (var launcher = new Launcher("release1").Checked())
+        {
+            Action<Keys> press = key =>
+            {
+                var pressed = launcher.Form.BeginInvoke((Action)(() => Launcher.Raise(launcher.Form, "OnKeyDown", new KeyEventArgs(Keys.Control | key))));
+                bool ended = pressed.AsyncWaitHandle.WaitOne(15000);
+                if (!ended)
+                    File.Delete(client);
+                Assert.True(ended, "clients are still being started");
+                launcher.Form.EndInvoke(pressed);
+            };
+            press(Keys.NumPad2);
+            Launcher.WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 10, "two clients");
+
+            Launcher.KillGames();
+            File.Delete(client);
+            File.Delete(log);
+            press(Keys.NumPad1);
+            Assert.False(File.Exists(log));
+        }
+    }
+
     [Theory]
     [InlineData("release2", "/release2/PelvatraRetroClient/packs/lang.zip")]
     [InlineData("release2-nopacks", "/release2-nopacks/PelvatraRetroClient/app/lang/i18n_fr.d2i")]

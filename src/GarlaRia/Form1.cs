@@ -1212,18 +1212,18 @@ namespace GarlaRia
 
 			int intNbNewDofus;
 			// Key names run "NumPad0" to "NumPad9", and Substring(6) keeps the digit: NumPad3 asks
-			// for 3 more instances. NumPad0 is rejected below.
+			// for 3 more instances. NumPad0 is rejected below, as is a missing client.
 			var isInt = int.TryParse(e.KeyCode.ToString().Substring(6), out intNbNewDofus);
 
-			if (!isInt || intNbNewDofus <= 0)
+			if (!isInt || intNbNewDofus <= 0 || !File.Exists(this.currentPath + locationPathDofus))
 				return;
 
 			var nbDofusInit = Process.GetProcessesByName("Dofus").Count();
 			var nbDofusToReach = nbDofusInit + intNbNewDofus;
 
-			// Counts by process name, so clients started elsewhere count too. The loop runs on the
-			// UI thread and blocks it 1.5 s per start.
-			while (Process.GetProcessesByName("Dofus").Count() < nbDofusToReach)
+			// Counts by process name, so clients started elsewhere count too, and starts no more
+			// than the number asked for. The loop runs on the UI thread and blocks it 1.5 s per start.
+			for (int nbStarted = 0; nbStarted < intNbNewDofus && Process.GetProcessesByName("Dofus").Count() < nbDofusToReach; nbStarted++)
 			{
 				Process.Start(this.currentPath + locationPathDofus);
 				Thread.Sleep(1500);
