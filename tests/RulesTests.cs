@@ -42,6 +42,24 @@ public class RulesTests
     }
 
     [Fact]
+    public void ChecksumSizesAboveTwoGigabytesAreRead()
+    {
+        var root = TempFolder("large");
+        File.WriteAllText(root + "checksumMd5.ch", @"data\world.d2p=3000000000=d41d8cd98f00b204e9800998ecf8427e");
+        var downloader = new DownloaderService(new DownloaderConfiguration
+        {
+            ChecksumHostName = new Uri(root + "checksumMd5.ch").AbsoluteUri,
+            DownloadHostName = new Uri(root + "served/").AbsoluteUri,
+            PathGame = root + @"app\",
+            PathVersion = root + "version.info",
+        });
+        // Nothing serves the file, so the repair ends unfinished, without a version written.
+        downloader.Reparer(1);
+        Assert.Equal(3000000000L, downloader.Size);
+        Assert.False(File.Exists(root + "version.info"));
+    }
+
+    [Fact]
     public void DownloadOfAnotherSizeFailsAndKeepsTheOldFile()
     {
         var local = TempFolder("size") + "i18n_fr.d2i";

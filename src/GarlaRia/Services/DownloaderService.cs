@@ -1379,7 +1379,7 @@ namespace GarlaRia.Services
                 parts[i] = path;
                 if (IsUptade)
                 {
-                    Size += int.Parse(columns[1]);
+                    Size += long.Parse(columns[1]);
                 }
                 else if (File.Exists(path))
                 {
@@ -1392,7 +1392,7 @@ namespace GarlaRia.Services
 
                         if (columns[1] == fileSize.ToString() && md5hash == columns[2])
                         {
-                            SizeAlreadyDownloaded += int.Parse(columns[1]);
+                            SizeAlreadyDownloaded += long.Parse(columns[1]);
                             download++;
                             continue;
                         }
@@ -1449,7 +1449,7 @@ namespace GarlaRia.Services
                         }
                     }
                 }
-                Size += int.Parse(columns[1]);
+                Size += long.Parse(columns[1]);
                 checksum.Add(columns[1]);
                 urls.Add(new FileGame { PathRemote = new Uri(Configuration.DownloadHostName + fileRelativePath.Replace(@"\", "/")), RelativePath = fileRelativePath.Replace(@"\", "/"), Md5 = md5, PathLocal = pathLocal, Size = long.Parse(columns[1]) });
             }
