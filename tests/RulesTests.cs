@@ -174,6 +174,9 @@ public class RulesTests
         var file = TempFolder("hash") + "abc.txt";
         File.WriteAllText(file, "abc");
         Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hasher.GenerateHash(file));
+        // A file that another process holds open for reading only.
+        using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hasher.GenerateHash(file));
 
         var read = JsonHelper.Deserialize<Dictionary<string, object>>("{\"version\": 2, \"name\": \"Pelvatra\"}");
         Assert.Equal(2, read["version"]);

@@ -12,7 +12,7 @@ namespace GarlaRia.Helpers
         /// </summary>
         public static string GenerateHash(string filePath)
         {
-            using (var stream = new FileStream(filePath, FileMode.Open))
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 var hash =  algorithm.ComputeHash(stream);
                 return System.BitConverter.ToString(hash).Replace("-", string.Empty).ToLower();
