@@ -879,19 +879,21 @@ namespace GarlaRia
 			}
 			catch (WebException wex)
 			{
-				var response = wex.Response as HttpWebResponse;
-				// 404 = dossier de maintenance absent : pas de blocage.
-				if (response != null && response.StatusCode == HttpStatusCode.NotFound)
+				using (var response = wex.Response as HttpWebResponse)
+				{
+					// 404 = dossier de maintenance absent : pas de blocage.
+					if (response != null && response.StatusCode == HttpStatusCode.NotFound)
+						return false;
+
+					// 401 and 403 also count as maintenance: the folder exists but its content is
+					// refused.
+					if (response != null && (response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.Unauthorized))
+						return true;
+
+					// Timeouts, DNS errors and any other status return false, so callers report a
+					// network failure as "unavailable", not as maintenance.
 					return false;
-
-				// 401 and 403 also count as maintenance: the folder exists but its content is
-				// refused.
-				if (response != null && (response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.Unauthorized))
-					return true;
-
-				// Timeouts, DNS errors and any other status return false, so callers report a
-				// network failure as "unavailable", not as maintenance.
-				return false;
+				}
 			}
 			catch
 			{
@@ -2134,6 +2136,8 @@ namespace GarlaRia
 				foreach (var process in Process.GetProcessesByName(name).ToList())
 				{
 					process.Kill();
+					// The caller may delete or replace the files that the process held.
+					process.WaitForExit();
 				}
 			}
 		}

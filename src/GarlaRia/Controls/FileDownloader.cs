@@ -100,7 +100,8 @@ namespace GarlaRia.Controls
                     SafeDelete(tempPath);
                 }
 
-                Task.Delay(10);
+                Task.Delay(10).Wait();
+                Web.Dispose();
                 // Wakes the waiting caller in every outcome, including exceptions above.
                 result.Set();
             };

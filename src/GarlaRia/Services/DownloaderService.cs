@@ -954,6 +954,8 @@ namespace GarlaRia.Services
                 speedWatch.Restart();
             }
 
+            done.Dispose();
+
             if (firstError != null)
             {
                 throw firstError;
