@@ -34,17 +34,21 @@ namespace Pelvatra
 
             labelTitle.Text = title;
             labeIContent.Text = content;
+            if (privateFont != null && privateFont.Families.Length > 0)
+                labelTitle.Font = new Font(privateFont.Families[0], labelTitle.Font.Size);
             // Only "EN" and "ES" are matched. Any other value, including "FR" or null, keeps the
-            // designer texts "Oui" and "Non". The close label keeps "Fermer" in every language.
+            // designer texts "Oui", "Non" and "Fermer".
             switch (lang)
             {
                 case "EN":
                     labelYes.Text = "Yes";
                     labelNo.Text = "No";
+                    LabelClose.Text = "Close";
                     break;
                 case "ES":
                     labelYes.Text = "Sí";
                     labelNo.Text = "No";
+                    LabelClose.Text = "Cerrar";
                     break;
 
             }
