@@ -53,8 +53,8 @@ public class RulesTests
             PathGame = root + @"app\",
             PathVersion = root + "version.info",
         });
-        // Nothing serves the file, so the repair ends unfinished, without a version written.
-        downloader.Reparer(1);
+        // Nothing serves the file, so the repair fails, without a version written.
+        Assert.Throws<IOException>(() => downloader.Reparer(1));
         Assert.Equal(3000000000L, downloader.Size);
         Assert.False(File.Exists(root + "version.info"));
     }

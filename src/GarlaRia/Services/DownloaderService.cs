@@ -66,7 +66,7 @@ namespace GarlaRia.Services
         ///     Repairs and verify the game files.
         /// </summary>
         /// <param name="version">
-        ///     The version written once the repair succeeds.
+        ///     The version written once the repair succeeds. A file that cannot be fetched throws.
         /// </param>
         public void Reparer(int version)
         {
@@ -77,6 +77,10 @@ namespace GarlaRia.Services
                 if (urls.Item1.Length == 0 || Download(urls))
                 {
                     File.WriteAllText(Configuration.PathVersion, version.ToString());
+                }
+                else
+                {
+                    throw new IOException("Réparation incomplète");
                 }
             }
         }
