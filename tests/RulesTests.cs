@@ -24,38 +24,28 @@ public class RulesTests
     }
 
     [Fact]
-    public void ChecksumPathOutsideTheGameFolderIsRefused()
+    public void RepairRefusesPathsOutsideTheGameReadsLargeSizesAndFailsOnAFileNotServed()
     {
-        var root = TempFolder("outside");
-        File.WriteAllText(root + "checksumMd5.ch", @"..\..\evil.txt=4=d41d8cd98f00b204e9800998ecf8427e");
-        var downloader = new DownloaderService(new DownloaderConfiguration
+        var root = TempFolder("checksums");
+        Func<string, DownloaderService> repairer = checksums =>
         {
-            ChecksumHostName = new Uri(root + "checksumMd5.ch").AbsoluteUri,
-            DownloadHostName = Launcher.Url("release1") + "PelvatraRetroClient/app/",
-            PathGame = root + @"launcher\app\",
-            PathVersion = root + "version.info",
-        });
-        var refused = Assert.Throws<IOException>(() => downloader.Reparer(1));
+            File.WriteAllText(root + "checksumMd5.ch", checksums);
+            return new DownloaderService(new DownloaderConfiguration
+            {
+                ChecksumHostName = new Uri(root + "checksumMd5.ch").AbsoluteUri,
+                DownloadHostName = new Uri(root + "served/").AbsoluteUri,
+                PathGame = root + @"launcher\app\",
+                PathVersion = root + "version.info",
+            });
+        };
+        var refused = Assert.Throws<IOException>(() => repairer(@"..\..\evil.txt=4=d41d8cd98f00b204e9800998ecf8427e").Reparer(1));
         Assert.Contains("Chemin de fichier invalide", refused.Message);
         Assert.False(File.Exists(root + "evil.txt"));
-        Assert.False(File.Exists(root + "version.info"));
-    }
 
-    [Fact]
-    public void ChecksumSizesAboveTwoGigabytesAreRead()
-    {
-        var root = TempFolder("large");
-        File.WriteAllText(root + "checksumMd5.ch", @"data\world.d2p=3000000000=d41d8cd98f00b204e9800998ecf8427e");
-        var downloader = new DownloaderService(new DownloaderConfiguration
-        {
-            ChecksumHostName = new Uri(root + "checksumMd5.ch").AbsoluteUri,
-            DownloadHostName = new Uri(root + "served/").AbsoluteUri,
-            PathGame = root + @"app\",
-            PathVersion = root + "version.info",
-        });
-        // Nothing serves the file, so the repair fails, without a version written.
-        Assert.Throws<IOException>(() => downloader.Reparer(1));
-        Assert.Equal(3000000000L, downloader.Size);
+        // A size above 2 GB is read; nothing serves the file, so the repair fails.
+        var large = repairer(@"data\world.d2p=3000000000=d41d8cd98f00b204e9800998ecf8427e");
+        Assert.Throws<IOException>(() => large.Reparer(1));
+        Assert.Equal(3000000000L, large.Size);
         Assert.False(File.Exists(root + "version.info"));
     }
 
