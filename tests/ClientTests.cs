@@ -64,6 +64,7 @@ public class ClientTests
             {
                 var pressed = launcher.Form.BeginInvoke((Action)(() => Launcher.Raise(launcher.Form, "OnKeyDown", new KeyEventArgs(Keys.Control | key))));
                 bool ended = pressed.AsyncWaitHandle.WaitOne(15000);
+                // Without its client, a loop that keeps starting clients throws and ends.
                 if (!ended)
                     File.Delete(client);
                 Assert.True(ended, "clients are still being started");
