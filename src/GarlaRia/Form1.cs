@@ -2550,7 +2550,7 @@ namespace GarlaRia
 			OpenWebLink(pictureBoxNews3.Tag.ToString());
 		}
 
-		private void label1_Click(object sender, EventArgs e)
+		private void labelTextNews_Click(object sender, EventArgs e)
 		{
 			if (SelectedBox == null)
 				return;
@@ -2844,7 +2844,7 @@ namespace GarlaRia
 			resources.ApplyResources(this.labelTextNews, "labelTextNews");
 			this.labelTextNews.ForeColor = System.Drawing.Color.Transparent;
 			this.labelTextNews.Name = "labelTextNews";
-			this.labelTextNews.Click += new System.EventHandler(this.label1_Click);
+			this.labelTextNews.Click += new System.EventHandler(this.labelTextNews_Click);
 			// 
 			// contextMenuStrip1
 			// 
