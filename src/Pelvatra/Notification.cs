@@ -18,7 +18,7 @@ namespace Pelvatra
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.PictureBox pictureBoxExit;
         private System.Windows.Forms.PictureBox pictureBoxYes;
-        private System.Windows.Forms.Label labeIContent;
+        private System.Windows.Forms.Label labelContent;
         private System.Windows.Forms.Label labelTitle;
         private System.Windows.Forms.PictureBox pictureBoxNo;
         private System.Windows.Forms.Label labelYes;
@@ -33,7 +33,7 @@ namespace Pelvatra
 
 
             labelTitle.Text = title;
-            labeIContent.Text = content;
+            labelContent.Text = content;
             if (privateFont != null && privateFont.Families.Length > 0)
                 labelTitle.Font = new Font(privateFont.Families[0], labelTitle.Font.Size);
             // Only "EN" and "ES" are matched. Any other value, including "FR" or null, keeps the
@@ -219,7 +219,7 @@ namespace Pelvatra
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Notification));
             this.pictureBoxExit = new System.Windows.Forms.PictureBox();
             this.pictureBoxYes = new System.Windows.Forms.PictureBox();
-            this.labeIContent = new System.Windows.Forms.Label();
+            this.labelContent = new System.Windows.Forms.Label();
             this.labelTitle = new System.Windows.Forms.Label();
             this.pictureBoxNo = new System.Windows.Forms.PictureBox();
             this.labelYes = new System.Windows.Forms.Label();
@@ -256,17 +256,17 @@ namespace Pelvatra
             this.pictureBoxYes.TabStop = false;
             this.pictureBoxYes.Click += new System.EventHandler(this.pictureBoxYes_Click);
             // 
-            // labeIContent
+            // labelContent
             // 
-            this.labeIContent.BackColor = System.Drawing.Color.Transparent;
-            this.labeIContent.Font = new System.Drawing.Font("Arial", 12.75F);
-            this.labeIContent.ForeColor = System.Drawing.Color.White;
-            this.labeIContent.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.labeIContent.Location = new System.Drawing.Point(14, 123);
-            this.labeIContent.Name = "labeIContent";
-            this.labeIContent.Size = new System.Drawing.Size(564, 93);
-            this.labeIContent.TabIndex = 29;
-            this.labeIContent.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+            this.labelContent.BackColor = System.Drawing.Color.Transparent;
+            this.labelContent.Font = new System.Drawing.Font("Arial", 12.75F);
+            this.labelContent.ForeColor = System.Drawing.Color.White;
+            this.labelContent.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.labelContent.Location = new System.Drawing.Point(14, 123);
+            this.labelContent.Name = "labelContent";
+            this.labelContent.Size = new System.Drawing.Size(564, 93);
+            this.labelContent.TabIndex = 29;
+            this.labelContent.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             // 
             // labelTitle
             // 
@@ -348,7 +348,7 @@ namespace Pelvatra
             this.Controls.Add(this.labelNo);
             this.Controls.Add(this.labelYes);
             this.Controls.Add(this.labelTitle);
-            this.Controls.Add(this.labeIContent);
+            this.Controls.Add(this.labelContent);
             this.Controls.Add(this.pictureBoxNo);
             this.Controls.Add(this.pictureBoxYes);
             this.Controls.Add(this.pictureBoxExit);
