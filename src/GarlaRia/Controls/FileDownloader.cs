@@ -23,7 +23,7 @@ namespace GarlaRia.Controls
 
         private WebClient Web;
 
-        public void Download(AutoResetEvent result, FileGame file, DownloaderService Download)
+        public void Download(AutoResetEvent result, FileGame file, DownloaderService downloader)
         {
             string directory = new FileInfo(file.PathLocal).DirectoryName;
             if (!Directory.Exists(directory)) { Directory.CreateDirectory(directory); }
@@ -61,7 +61,7 @@ namespace GarlaRia.Controls
                     ? 0
                     : (long)(oe.BytesReceived / 1024.0 / speed.Elapsed.TotalSeconds);
 
-                Download.ReportSmallFileProgress(file, oe.BytesReceived, oe.TotalBytesToReceive, Speed);
+                downloader.ReportSmallFileProgress(file, oe.BytesReceived, oe.TotalBytesToReceive, Speed);
             };
 
             Web.DownloadFileCompleted += delegate (object o, System.ComponentModel.AsyncCompletedEventArgs oe)
@@ -90,7 +90,7 @@ namespace GarlaRia.Controls
                             SafeDelete(file.PathLocal);
                             File.Move(tempPath, file.PathLocal);
                             IsDownLoaded = true;
-                            Download.ReportSmallFileProgress(file, file.Size, file.Size, Speed);
+                            downloader.ReportSmallFileProgress(file, file.Size, file.Size, Speed);
                         }
                     }
                 }
