@@ -1394,7 +1394,7 @@ namespace GarlaRia.Services
                     using (var md5 = MD5.Create())
                     using (var store = File.OpenRead(path))
                     {
-                        md5hash = BitConverter.ToString(md5.ComputeHash(store)).Replace("-", string.Empty).ToLowerInvariant(); ;
+                        md5hash = BitConverter.ToString(md5.ComputeHash(store)).Replace("-", string.Empty).ToLowerInvariant();
 
                         if (columns[1] == fileSize.ToString() && md5hash == columns[2])
                         {
@@ -1427,7 +1427,6 @@ namespace GarlaRia.Services
             {
                 var columns = parts[i].Split('=');
                 string fileRelativePath = columns[0];
-                string filesize = columns[1];
                 string md5 = columns[2];
                 string pathLocal = Configuration.PathGame + fileRelativePath;
                 if (!IsInsideFolder(Configuration.PathGame, pathLocal))
