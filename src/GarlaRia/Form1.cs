@@ -1609,7 +1609,7 @@ namespace GarlaRia
 
 			this.Invoke(new MethodInvoker(delegate ()
 			{
-				// [Size, FileSize, DownloadSpeed, SizeAlreadyDownloaded]
+				// [Size, Percent, DownloadSpeed, SizeAlreadyDownloaded]
 				var fileInfo = (List<string>)sender;
 
 			// Once building or extraction (stage 3) has been reported, late speed events are
@@ -1625,10 +1625,9 @@ namespace GarlaRia
 			this.lastProgressKey = string.Empty;
 			this.lastProgressDetail = string.Empty;
 
-			long size = long.Parse(fileInfo[0].ToString());
-			long fileSize = long.Parse(fileInfo[1].ToString());
-			double speedKb = double.Parse(fileInfo[2].ToString());
-			long sizeAlreadyDownloaded = fileInfo.Count >= 4 ? long.Parse(fileInfo[3].ToString()) : this.LauncherService.Downloader.SizeAlreadyDownloaded;
+			long size = long.Parse(fileInfo[0]);
+			double speedKb = double.Parse(fileInfo[2]);
+			long sizeAlreadyDownloaded = fileInfo.Count >= 4 ? long.Parse(fileInfo[3]) : this.LauncherService.Downloader.SizeAlreadyDownloaded;
 
 			// A missing or zero total falls back to the downloader's size, at least 1, so the
 			// percent division below never divides by zero.
