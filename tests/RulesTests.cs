@@ -67,7 +67,7 @@ public class RulesTests
                 }, new DownloaderService(new DownloaderConfiguration()));
                 Assert.True(finished.WaitOne(20000));
             }
-            downloader.aTimer.Stop();
+            downloader.StallTimer.Stop();
             return downloader;
         };
         File.WriteAllText(local, "old");

@@ -17,7 +17,7 @@ namespace GarlaRia.Controls
         public bool IsDownLoaded = false;
 
         public AutoResetEvent AutoResetResult;
-        public System.Timers.Timer aTimer = new System.Timers.Timer(2000);
+        public System.Timers.Timer StallTimer = new System.Timers.Timer(2000);
 
         private DateTime LastTimeFileChecked = DateTime.Now;
 
@@ -34,9 +34,9 @@ namespace GarlaRia.Controls
 
             AutoResetResult = result;
             // Ticks every 2000 ms to look for a stalled transfer.
-            aTimer.Elapsed += OnTimedEvent;
-            aTimer.AutoReset = true;
-            aTimer.Enabled = true;
+            StallTimer.Elapsed += OnTimedEvent;
+            StallTimer.AutoReset = true;
+            StallTimer.Enabled = true;
 
             Stopwatch speed = new Stopwatch();
             Web = new WebClient();

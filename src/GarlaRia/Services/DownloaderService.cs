@@ -175,7 +175,7 @@ namespace GarlaRia.Services
 
                                     try
                                     {
-                                        downloader.aTimer.Stop();
+                                        downloader.StallTimer.Stop();
                                     }
                                     catch
                                     {
